@@ -130,7 +130,7 @@ namespace FileTagger
         /// <returns>Tekst opisuj¹cy rozmiar pliku</returns>
         public static String humanFileSize(int size)
         {
-            String[] SizeSuffixes = { "B", "KB", "MB", "GB", "TB", "EB", "PB" };
+            String[] SizeSuffixes = { "B", "KB", "MB", "GB", "TB", "PB", "EB" };
             Double sizeR = size;
             int i = 0;
             // Divides by 1024 until below 1024 or the last suffix is reached. 5242880 gives "5
@@ -146,7 +146,7 @@ namespace FileTagger
         /// <returns>Tekst opisuj¹cy rozmiar pliku</returns>
         public static String humanFileSize(long size)
         {
-            String[] SizeSuffixes = { "B", "KB", "MB", "GB", "TB", "EB", "PB" };
+            String[] SizeSuffixes = { "B", "KB", "MB", "GB", "TB", "PB", "EB" };
             double sizeR = size;
             int i = 0;
             while (sizeR >= 1024 && (i + 1) < SizeSuffixes.Length) { i++; sizeR /= 1024; }

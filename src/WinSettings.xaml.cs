@@ -74,7 +74,7 @@ namespace FileTagger
                 {notifyType_b3.IsChecked = true;}
 
             FileInfo SystemFiles = new FileInfo("SystemFiles.db3");
-            dbFileSize.Content = ddi.humanFileSize(SystemFiles.Length);
+            dbFileSize.Content = DriveUtils.humanFileSize(SystemFiles.Length);
        }
 
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
@@ -194,7 +194,7 @@ namespace FileTagger
                     if (allowWatch){
                         // The first character of the chosen path is taken as the drive letter; a
                         // UNC path would give "\".
-                        Dictionary<string,string> drive = ddi.driveInfo(browserDialog.SelectedPath.Substring(0, 1));
+                        Dictionary<string,string> drive = DriveUtils.driveInfo(browserDialog.SelectedPath.Substring(0, 1));
                         string labelName = "";
                         // The device column shows the volume label in brackets only when the drive
                         // has one, e.g. "D:\ (Backup)".
@@ -312,7 +312,7 @@ namespace FileTagger
 
             foreach (string file in files)
             {
-                int driveID = Convert.ToInt32( ddi.driveID(file.Substring(0, 1)) );
+                int driveID = Convert.ToInt32( DriveUtils.driveID(file.Substring(0, 1)) );
                 SQLiteCommand cmd = Window1.conn.CreateCommand();
                 cmd.CommandText = "SELECT id FROM files WHERE " +
                                     "name=@name" +
@@ -375,7 +375,7 @@ namespace FileTagger
             cmd.ExecuteNonQuery();
 
             FileInfo SystemFiles = new FileInfo("SystemFiles.db3");
-            dbFileSize.Content = ddi.humanFileSize(SystemFiles.Length);
+            dbFileSize.Content = DriveUtils.humanFileSize(SystemFiles.Length);
         }
 
         private void checkBoxToDeleteDB_Click(object sender, RoutedEventArgs e)

@@ -45,7 +45,7 @@ namespace FileTagger
             // The database path is relative, so the size is read from the current working
             // directory.
             FileInfo SystemFiles = new FileInfo("SystemFiles.db3");
-            labelDBsize.Content = ddi.humanFileSize(SystemFiles.Length);
+            labelDBsize.Content = DriveUtils.humanFileSize(SystemFiles.Length);
 
             string[] extCount = Window1.mySettings["extn"].Split(new string[] { " " }, StringSplitOptions.RemoveEmptyEntries);
             labelExtCount.Content = extCount.Length.ToString();

@@ -188,9 +188,9 @@ namespace FileTagger
                 FileSystemWatcher tmpWatcher;
                 foreach (string[] paths in watchDirs)
                 {
-                    // The stored path is passed through ddi.driveChanged and written back into the
+                    // The stored path is passed through DriveUtils.driveChanged and written back into the
                     // entry, and only an existing folder gets a watcher.
-                    paths[0] = ddi.driveChanged(paths);
+                    paths[0] = DriveUtils.driveChanged(paths);
                     if (Directory.Exists(paths[0]))
                     {
                         tmpWatcher = new FileSystemWatcher();
@@ -282,7 +282,7 @@ namespace FileTagger
             {
                 FileInfo tmpFile1 = new FileInfo(e.FullPath);
                 // The drive is taken from the first character of the full path, the drive letter.
-                int driveID = Convert.ToInt32(ddi.driveID(e.FullPath.Substring(0, 1)));
+                int driveID = Convert.ToInt32(DriveUtils.driveID(e.FullPath.Substring(0, 1)));
 
                 SQLiteCommand return_itemDB = conn.CreateCommand();
                 return_itemDB.CommandText = "INSERT INTO files (name,extension,path,size,drive_id) VALUES(@name,@extension,@path,@size,@driveId);";
@@ -622,7 +622,7 @@ namespace FileTagger
                         fileIcon = new FileImageIcon(Convert.ToString(sqlite_datareader["path"] + "\\" + sqlite_datareader["name"])).Icon,
                         fileName = Convert.ToString(sqlite_datareader["name"]),
                         filePath = Convert.ToString(sqlite_datareader["path"]),
-                        fileSize = ddi.humanFileSize( Convert.ToInt32( sqlite_datareader["size"] ) )
+                        fileSize = DriveUtils.humanFileSize( Convert.ToInt32( sqlite_datareader["size"] ) )
                     };
 
                     findedFileCollections.Add(tmpItem);
@@ -755,7 +755,7 @@ namespace FileTagger
         private void findDrive(string path, string name)
         {
             // An existing path is opened with the shell's default program. Otherwise
-            // ddi.whichDrive provides the path to try.
+            // DriveUtils.whichDrive provides the path to try.
             if (File.Exists(path + "\\" + name))
             {
                 try
@@ -775,7 +775,7 @@ namespace FileTagger
             else
             {
                 //sprawdzenie na jakim dysku znajduje się plik
-                string zmiana = ddi.whichDrive(path, name);
+                string zmiana = DriveUtils.whichDrive(path, name);
                 try
                 {
                     //odpalamy wykonanie pliku przez Windows'a
@@ -787,9 +787,9 @@ namespace FileTagger
                 }
                 catch (Exception)
                 {
-                    // When starting the file fails, ddi.driveInfoDB provides the text that
+                    // When starting the file fails, DriveUtils.driveInfoDB provides the text that
                     // describes the medium the file was catalogued on.
-                    string zmiana2 = ddi.driveInfoDB(path, name);
+                    string zmiana2 = DriveUtils.driveInfoDB(path, name);
                     Everything.message("Brak nośnika", zmiana2 + "\n\nNośnik na którym jest umieszczony ten plik nie jest podpięty do komputera lub plik został usunięty.", "warn");
                 }
             }
@@ -1434,7 +1434,7 @@ namespace FileTagger
 
             foreach (FileInsertData item in _FilesCollection)
             {
-                int driveID = Convert.ToInt32(ddi.driveID(item.path.Substring(0, 1)));
+                int driveID = Convert.ToInt32(DriveUtils.driveID(item.path.Substring(0, 1)));
 
                 SQLiteCommand cmd = conn.CreateCommand();
                 cmd.CommandText = "SELECT id FROM files WHERE name=@name AND path=@path AND drive_id=@driveId";
