@@ -34,7 +34,7 @@ namespace FileTagger
         
         bool toClose = false;
 
-        public static SQLiteConnection conn = new SQLiteConnection("Data Source=" + System.Windows.Forms.Application.StartupPath + @"/SystemFiles.db3;FailIfMissing=True;Password=YOUR_DATABASE_PASSWORD;");
+        public static SQLiteConnection conn = new SQLiteConnection("Data Source=" + System.Windows.Forms.Application.StartupPath + @"/SystemFiles.db3;FailIfMissing=True;");
         public static Dictionary<string, string> mySettings = new Dictionary<string, string>();
         public static string[][] watchDirs = new string[0][];
         static ArrayList watcher = new ArrayList();
