@@ -209,6 +209,14 @@ namespace FileTagger
                         cmd.CommandText = "INSERT INTO folders (path,sub_folder) VALUES(@path,'false')";
                         cmd.Parameters.AddWithValue("@path", browserDialog.SelectedPath);
                         cmd.ExecuteNonQuery();
+
+                        // The drives row id is stored too, because DriveUtils.driveChanged reads it
+                        // at every start.
+                        cmd = Window1.conn.CreateCommand();
+                        cmd.CommandText = "UPDATE folders SET drive_id=@driveId WHERE path=@path";
+                        cmd.Parameters.AddWithValue("@driveId", drive["id"]);
+                        cmd.Parameters.AddWithValue("@path", browserDialog.SelectedPath);
+                        cmd.ExecuteNonQuery();
                     }
                     
                 }

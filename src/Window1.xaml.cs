@@ -259,7 +259,7 @@ namespace FileTagger
 
                 int positie = return_itemDB.ExecuteNonQuery();
 
-                if (positie > 0)
+                if (positie == 0)
                 {
                     watcher_Created(sender, e);
                 }
@@ -317,7 +317,7 @@ namespace FileTagger
 
                 SQLiteCommand return_itemDB = conn.CreateCommand();
                 return_itemDB.CommandText = "DELETE FROM files WHERE name=@name AND path=@path;";
-                return_itemDB.Parameters.AddWithValue("@name", e.Name);
+                return_itemDB.Parameters.AddWithValue("@name", tmpFile1.Name);
                 return_itemDB.Parameters.AddWithValue("@path", tmpFile1.DirectoryName);
 
                 int positie = return_itemDB.ExecuteNonQuery();
@@ -348,17 +348,17 @@ namespace FileTagger
                 // If the new name is not yet catalogued, the rename updates the row stored under
                 // the old name. Otherwise the file is handled as newly created.
                 return_itemDB.CommandText = "SELECT id FROM files WHERE name=@name AND path=@path;";
-                return_itemDB.Parameters.AddWithValue("@name", e.Name);
+                return_itemDB.Parameters.AddWithValue("@name", tmpFile1.Name);
                 return_itemDB.Parameters.AddWithValue("@path", tmpFile1.DirectoryName);
                 SQLiteDataReader czyWpisZOn = return_itemDB.ExecuteReader();
 
-                if (czyWpisZOn.HasRows)
+                if (!czyWpisZOn.HasRows)
                 {
                     SQLiteCommand changeItemDB = conn.CreateCommand();
                     changeItemDB.CommandText = "UPDATE files SET name=@name,extension=@extension WHERE name=@oldName AND path=@oldPath";
-                    changeItemDB.Parameters.AddWithValue("@name", e.Name);
+                    changeItemDB.Parameters.AddWithValue("@name", tmpFile1.Name);
                     changeItemDB.Parameters.AddWithValue("@extension", tmpFile1.Extension);
-                    changeItemDB.Parameters.AddWithValue("@oldName", e.OldName);
+                    changeItemDB.Parameters.AddWithValue("@oldName", tmpFile2.Name);
                     changeItemDB.Parameters.AddWithValue("@oldPath", tmpFile2.DirectoryName);
 
                     int positie = changeItemDB.ExecuteNonQuery();
