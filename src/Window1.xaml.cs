@@ -1104,7 +1104,7 @@ namespace FileTagger
                     {
                         FileInsertData tmpItem = new FileInsertData
                         {
-                            fileIcon = new FileImageIcon(dlg_FileName).Icon,
+                            fileIcon = new FileImageIcon(dlg.FileNames[i]).Icon,
                             name = dlg_FileName,
                             path = dlg_FilePath
                         };
@@ -1518,7 +1518,7 @@ namespace FileTagger
         {
             // Commas are turned into spaces and duplicate tags are dropped. For example, "a,b a"
             // becomes "a b".
-            name.Text.ToLower();
+            name.Text = name.Text.ToLower();
             name.Text = Regex.Replace(name.Text, "[,]", " ");
 
             string[] listTags = name.Text.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Distinct().ToArray();
