@@ -611,8 +611,8 @@ namespace FileTagger
             while (sqlite_datareader.Read())
             {
                 
-                // Rows whose count is 0 are skipped.
-                if (Convert.ToInt32(sqlite_datareader["ile"]) != 0)
+                // Rows whose count is 0, or whose file id is NULL (a tag left without files), are skipped.
+                if (Convert.ToInt32(sqlite_datareader["ile"]) != 0 && !(sqlite_datareader["id"] is DBNull))
                 {
                     idFilesArr[dodawanie++] = Convert.ToString(sqlite_datareader["id"]);
 
@@ -622,7 +622,7 @@ namespace FileTagger
                         fileIcon = new FileImageIcon(Convert.ToString(sqlite_datareader["path"] + "\\" + sqlite_datareader["name"])).Icon,
                         fileName = Convert.ToString(sqlite_datareader["name"]),
                         filePath = Convert.ToString(sqlite_datareader["path"]),
-                        fileSize = DriveUtils.humanFileSize( Convert.ToInt32( sqlite_datareader["size"] ) )
+                        fileSize = DriveUtils.humanFileSize( Convert.ToInt64( sqlite_datareader["size"] ) )
                     };
 
                     findedFileCollections.Add(tmpItem);
