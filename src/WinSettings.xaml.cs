@@ -73,7 +73,7 @@ namespace FileTagger
             else if(Window1.mySettings["notify_type"]=="2")
                 {notifyType_b3.IsChecked = true;}
 
-            FileInfo SystemFiles = new FileInfo("SystemFiles.db3");
+            FileInfo SystemFiles = new FileInfo(System.Windows.Forms.Application.StartupPath + "/SystemFiles.db3");
             dbFileSize.Content = DriveUtils.humanFileSize(SystemFiles.Length);
        }
 
@@ -382,7 +382,7 @@ namespace FileTagger
             cmd.CommandText = "VACUUM";
             cmd.ExecuteNonQuery();
 
-            FileInfo SystemFiles = new FileInfo("SystemFiles.db3");
+            FileInfo SystemFiles = new FileInfo(System.Windows.Forms.Application.StartupPath + "/SystemFiles.db3");
             dbFileSize.Content = DriveUtils.humanFileSize(SystemFiles.Length);
         }
 

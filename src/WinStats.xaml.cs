@@ -42,9 +42,8 @@ namespace FileTagger
             SQLiteDataReader ftRdr = cmd.ExecuteReader(); ftRdr.Read();
             labelFTcount.Content = ftRdr["ile"].ToString();
 
-            // The database path is relative, so the size is read from the current working
-            // directory.
-            FileInfo SystemFiles = new FileInfo("SystemFiles.db3");
+            // The size is read from the same file that Window1.conn opens, beside the program.
+            FileInfo SystemFiles = new FileInfo(System.Windows.Forms.Application.StartupPath + "/SystemFiles.db3");
             labelDBsize.Content = DriveUtils.humanFileSize(SystemFiles.Length);
 
             string[] extCount = Window1.mySettings["extn"].Split(new string[] { " " }, StringSplitOptions.RemoveEmptyEntries);
