@@ -59,6 +59,7 @@ namespace FileTagger
             // it holds.
             if (rk.GetValue(appName) != null)
                 {checkBoxStart.IsChecked = true;}
+            rk.Close();
 
             if (Window1.mySettings["start_mini"] == "1")
                 {checkBoxStartMinimized.IsChecked = true;}
@@ -181,9 +182,9 @@ namespace FileTagger
                     rdr = cmd.ExecuteReader();
                     while (rdr.Read())
                     {
-                        // This is a plain substring test, not a path-prefix test, so "C:\Data"
-                        // also matches "C:\Data2" and any path containing it.
-                        if (browserDialog.SelectedPath.Contains(rdr["path"].ToString()))
+                        // A path-prefix test ending at a separator, so "C:\Data" covers
+                        // "C:\Data\2009" but not "C:\Data2".
+                        if ((browserDialog.SelectedPath + "\\").StartsWith(rdr["path"].ToString().TrimEnd('\\') + "\\"))
                         {
                             System.Windows.MessageBox.Show("Podaną lokalizację już nasłuchujesz");
                             allowWatch = false;
@@ -220,6 +221,7 @@ namespace FileTagger
                     }
                     
                 }
+                rdr.Close();
             }
 
         }
@@ -346,6 +348,7 @@ namespace FileTagger
                     cmd.Parameters.AddWithValue("@driveId", driveID);
                     cmd.ExecuteNonQuery();
                 }
+                rdr.Close();
             }
             // The count covers every file found, including ones already in the database, so it can
             // overstate how many were added.
@@ -402,6 +405,14 @@ namespace FileTagger
             cmd.CommandText += "UPDATE settings SET value='true' WHERE item='minimize';";
             cmd.CommandText += "UPDATE settings SET value='1' WHERE item='notify_type';";
             cmd.ExecuteNonQuery();
+            // The window and the program show the defaults too, so closing the window does not
+            // write the old values back.
+            extensionList.Text = "doc pdf odt mp3 jpg png txt";
+            notifyType_b2.IsChecked = true;
+            checkBoxCloseAsMinimize.IsChecked = true;
+            Window1.mySettings["minimize"] = "true";
+            _WatcherCollection.Clear();
+            Window1.watchDirs = new string[0][];
             // VACUUM runs afterwards to shrink the file and refresh the size shown.
             vacuumDB();
             Everything.message("Zerowanie bazy", "Pomyślnie wykonano zerowanie bazy danych", "info");
@@ -425,6 +436,7 @@ namespace FileTagger
             RegistryKey rk = Registry.CurrentUser.CreateSubKey(regKey);
             if (enabled) { rk.SetValue(appName, System.Windows.Forms.Application.ExecutablePath); }
             else { rk.DeleteValue(appName); }
+            rk.Close();
         }
         #endregion
 

@@ -19,8 +19,9 @@ namespace FileTagger
 
 
         /// <summary>
-        /// Every query below uses ORDER BY ... LIMIT 1 next to an aggregate, so each reader holds
-        /// exactly one row, even on an empty table.
+        /// Every query below is an aggregate without GROUP BY, so each reader holds exactly one
+        /// row, even on an empty table. Next to max(date) the bare date column comes from the
+        /// newest row.
         /// </summary>
         public void Window_Loaded(object sender, RoutedEventArgs e)
         {
@@ -28,12 +29,12 @@ namespace FileTagger
 
             // count(date) skips rows whose date is NULL, while the other tables use count(*), so
             // the file figure can be lower than the row count.
-            cmd.CommandText = "SELECT date,count(date) ile FROM files ORDER BY date ASC LIMIT 1;";
+            cmd.CommandText = "SELECT date,count(date) ile,max(date) FROM files;";
             SQLiteDataReader rdr = cmd.ExecuteReader(); rdr.Read();
             labelFileCount.Content = rdr["ile"].ToString();
 
             cmd = Window1.conn.CreateCommand();
-            cmd.CommandText = "SELECT date,count(*) ile FROM tags ORDER BY date ASC LIMIT 1;";
+            cmd.CommandText = "SELECT date,count(*) ile,max(date) FROM tags;";
             SQLiteDataReader tagRdr = cmd.ExecuteReader(); tagRdr.Read();
             labelTagCount.Content = tagRdr["ile"].ToString();
 
@@ -50,7 +51,7 @@ namespace FileTagger
             labelExtCount.Content = extCount.Length.ToString();
 
             cmd = Window1.conn.CreateCommand();
-            cmd.CommandText = "SELECT date, count(*) ile FROM folders ORDER BY date ASC LIMIT 1;";
+            cmd.CommandText = "SELECT date, count(*) ile, max(date) FROM folders;";
             SQLiteDataReader dirRdr = cmd.ExecuteReader(); dirRdr.Read();
             labelDirCount.Content = dirRdr["ile"].ToString();
             // The file and folder readers are read here, after later queries have run, so they
@@ -59,6 +60,7 @@ namespace FileTagger
             labelLastDirDate.Content = dirRdr["date"].ToString();
 
             labelLastTagDate.Content = tagRdr["date"].ToString();
+            rdr.Close(); tagRdr.Close(); ftRdr.Close(); dirRdr.Close();
         }
     }
 }
