@@ -58,6 +58,7 @@ namespace FileTagger
                 {
                     Everything.message("Uruchomiony program", "Program FileTagger jest już uruchomiony.\nMożna uruchomić maksymalnie 1 instancje programu.", "error");
                     Application.Current.Shutdown();
+                    return;
                 }
 
                 programNotifyIcon = new System.Windows.Forms.NotifyIcon();
@@ -75,6 +76,7 @@ namespace FileTagger
                 {
                     mySettings.Add((string)sets["item"], (string)sets["value"]);
                 }
+                sets.Close();
 
                 // The settings keys start_mini, minimize, notify_type and extn are read with the
                 // indexer, so a missing row throws. In the constructor that lands in the catch and
@@ -93,6 +95,7 @@ namespace FileTagger
                 // The array is sized from a count taken before the rows are read, so each folder
                 // row gets one slot.
                 watchDirs = new string[Convert.ToInt32(sets["ile"])][];
+                sets.Close();
                 getSettings = conn.CreateCommand();
                 getSettings.CommandText = "SELECT * FROM folders";
                 sets = getSettings.ExecuteReader();
@@ -108,6 +111,7 @@ namespace FileTagger
                         };
                         ++nr;
                     }
+                    sets.Close();
 
                     fileWatcherActivate();
                 }
@@ -200,10 +204,12 @@ namespace FileTagger
                         tmpWatcher.IncludeSubdirectories = Boolean.Parse(paths[1]);
 
                         tmpWatcher.EnableRaisingEvents = true;
-                        tmpWatcher.Changed += watcher_Changed;
-                        tmpWatcher.Created += watcher_Created;
-                        tmpWatcher.Deleted += watcher_Deleted;
-                        tmpWatcher.Renamed += watcher_Renamed;
+                        // The events come on worker threads; they are handled on the window's
+                        // thread, the one that uses conn everywhere else.
+                        tmpWatcher.Changed += (s, ev) => Dispatcher.BeginInvoke(new Action(() => watcher_Changed(s, ev)));
+                        tmpWatcher.Created += (s, ev) => Dispatcher.BeginInvoke(new Action(() => watcher_Created(s, ev)));
+                        tmpWatcher.Deleted += (s, ev) => Dispatcher.BeginInvoke(new Action(() => watcher_Deleted(s, ev)));
+                        tmpWatcher.Renamed += (s, ev) => Dispatcher.BeginInvoke(new Action(() => watcher_Renamed(s, ev)));
 
                         // The watchers are kept in a static list so that they stay referenced
                         // while they run.
@@ -372,6 +378,7 @@ namespace FileTagger
                 {
                     watcher_Created(sender, e);
                 }
+                czyWpisZOn.Close();
             }
             catch (Exception ex)
             {
@@ -631,6 +638,7 @@ namespace FileTagger
                         break;
                 }
             }
+            sqlite_datareader.Close();
 
             // The ids are copied into an array of the exact count. The copy stops at the first
             // null, which marks the end of the filled part of the 1000-slot buffer.
@@ -666,6 +674,7 @@ namespace FileTagger
                     counter++;
                 }
             }
+            sqlite_datareader.Close();
         }
 
         #endregion
@@ -675,19 +684,22 @@ namespace FileTagger
         private void ListViewOpenFile_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
             FileSearchData item = (FileSearchData)listViewFiles.SelectedItem;
-            findDrive(item.filePath, item.fileName);
+            if (item != null)
+                findDrive(item.filePath, item.fileName);
         }
 
         private void ListViewToTagFile_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
             toTagFileData item = (toTagFileData)tagFilesToTag.SelectedItem;
-            findDrive(item.filePath, item.fileName);
+            if (item != null)
+                findDrive(item.filePath, item.fileName);
         }
 
         private void tagFilesToTagCmenu_OpenClick(object sender, RoutedEventArgs e)
         {
             toTagFileData item = (toTagFileData)tagFilesToTag.SelectedItem;
-            findDrive(item.filePath, item.fileName);
+            if (item != null)
+                findDrive(item.filePath, item.fileName);
         }
 
         private void tagFilesToTagCmenu_DeleteClick(object sender, RoutedEventArgs e)
@@ -718,7 +730,8 @@ namespace FileTagger
         private void ListViewAddFile_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
             FileInsertData item = (FileInsertData)newFileDest.SelectedItem;
-            findDrive(item.path, item.name);
+            if (item != null)
+                findDrive(item.path, item.name);
         }
 
         private void listViewFilesCmenu_OpenClick(object sender, RoutedEventArgs e)
@@ -820,6 +833,7 @@ namespace FileTagger
         private void fillFilesToTag()
         {
             toTagFileCollections.Clear();
+            tagFileCounter.Text = "";
 
             SQLiteCommand cmd = conn.CreateCommand();
             cmd.CommandText = "SELECT * FROM files WHERE indexed=0";
@@ -845,9 +859,10 @@ namespace FileTagger
                     ++counter;
                 }
 
-                // The counter text is set only when untagged files exist.
+                // The counter text is set only when untagged files exist; otherwise it stays empty.
                 tagFileCounter.Text = counter + " nieotagowanych plików";
             }
+            sqlite_datareader.Close();
         }
 
         #endregion
@@ -918,6 +933,7 @@ namespace FileTagger
                             propTagsEdit.Children.Add(addTextBlockPropTag(sqlite_datareader["word"].ToString()));
                     }
                 }
+                sqlite_datareader.Close();
             }
             else if (tagFilesToTag.SelectedItems.Count == 0)
             {
@@ -991,6 +1007,7 @@ namespace FileTagger
                 if (sqlite_datareader.HasRows)
                 {
                     tagsToAdd.Add(Convert.ToInt32(sqlite_datareader["id"]));
+                    sqlite_datareader.Close();
                 }
                 else
                 {
@@ -1004,6 +1021,7 @@ namespace FileTagger
                     SQLiteDataReader sqlite_datareader2 = cmd.ExecuteReader();
                     sqlite_datareader2.Read();
                     tagsToAdd.Add(Convert.ToInt32(sqlite_datareader2["id"]));
+                    sqlite_datareader2.Close();
                 }
             }
 
@@ -1109,9 +1127,9 @@ namespace FileTagger
                             path = dlg_FilePath
                         };
 
-                        // One extension entry is added for each file added, so suggestions weigh
-                        // extensions by file count. fileSelectDelete removes one entry per file
-                        // for the same reason.
+                        // One extension entry is added for each file added, so an extension stays
+                        // listed while any listed file has it. fileSelectDelete removes one entry
+                        // per file for the same reason.
                         extensionList.Add(System.IO.Path.GetExtension(dlg_FileName));
 
                         seleFiles[dlg_FileName] = dlg_FilePath;
@@ -1300,13 +1318,13 @@ namespace FileTagger
             {
                 propTags.Children.Clear();
 
-                String[] extensions = (String[])extensionList.ToArray(typeof(string));
+                String[] extensions = ((String[])extensionList.ToArray(typeof(string))).Distinct().ToArray();
                 string join = string.Join(",", extensions.Select((extension, index) => "@ext" + index).ToArray());
 
                 SQLiteCommand cmd = conn.CreateCommand();
                 // The suggestions come from the newest 1000 tagged files having any of the listed
                 // extensions. The top 20 tags are returned. Placeholders @ext0, @ext1, ... are
-                // bound below.
+                // bound below, one for each distinct extension.
                 cmd.CommandText = "SELECT t.word,count(t.word) co FROM tags t, f_has_t ft WHERE ft.tag_id=t.id AND ft.file_id IN (SELECT id FROM files WHERE extension IN (" + join + ") AND indexed=1 ORDER BY id DESC LIMIT 1000) GROUP BY t.word ORDER BY co DESC LIMIT 20";
                 for (int i = 0; i < extensions.Length; i++)
                 {
@@ -1322,6 +1340,7 @@ namespace FileTagger
                             propTags.Children.Add(addTextBlockPropTag4newFiles(sqlite_datareader["word"].ToString()));
                     }
                 }
+                sqlite_datareader.Close();
             }
             else if (tagFilesToTag.SelectedItems.Count == 0)
             {
@@ -1414,6 +1433,7 @@ namespace FileTagger
                     if (sqlite_datareader.HasRows)
                     {
                         tagsToAdd.Add(Convert.ToInt32(sqlite_datareader["id"]));
+                        sqlite_datareader.Close();
                     }
                     else
                     {
@@ -1426,6 +1446,7 @@ namespace FileTagger
                         SQLiteDataReader sqlite_datareader2 = cmd.ExecuteReader();
                         sqlite_datareader2.Read();
                         tagsToAdd.Add(Convert.ToInt32(sqlite_datareader2["id"]));
+                        sqlite_datareader2.Close();
                     }
                 }
 
@@ -1474,6 +1495,7 @@ namespace FileTagger
                     SQLiteDataReader sqlite_datareader2 = cmd.ExecuteReader();
                     sqlite_datareader2.Read();
                     int lastFileID = Convert.ToInt32(sqlite_datareader2["id"]);
+                    sqlite_datareader2.Close();
 
                     if (newFileTags.Text.Trim().Length > 0)
                     {
@@ -1489,9 +1511,11 @@ namespace FileTagger
                         cmd.ExecuteNonQuery();
                     }
                 }
+                fdu.Close();
             }
 
             _FilesCollection.Clear();
+            seleFiles.Clear();
             newFileTags.Clear();
             extensionList.Clear();
             enableButton(false);
