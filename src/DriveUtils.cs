@@ -35,7 +35,9 @@ namespace FileTagger
                 {
                     // Convert.ToInt16 limits drive ids to 32767 and throws OverflowException above
                     // that.
-                    return Convert.ToInt16(Reader["id"]);
+                    short id = Convert.ToInt16(Reader["id"]);
+                    Reader.Close();
+                    return id;
                 }
                 else // trzeba doda na dysk siê w bazie danych
                 {
@@ -50,15 +52,18 @@ namespace FileTagger
                     CMD.Parameters.AddWithValue("@size", Convert.ToString(drive["Size"]));
                     CMD.Parameters.AddWithValue("@fs", Convert.ToString(drive["FileSystem"]));
                     // The id is then read back by serial number.
-                    CMD.ExecuteReader();
+                    CMD.ExecuteNonQuery();
 
                     // zwracamy dodane id dysku
                     CMD = Window1.conn.CreateCommand();
                     CMD.CommandText = "SELECT id FROM drives WHERE serial_number=@serial";
                     CMD.Parameters.AddWithValue("@serial", Convert.ToString(drive["VolumeSerialNumber"]));
+                    Reader.Close();
                     Reader = CMD.ExecuteReader();
                     Reader.Read();
-                    return Convert.ToInt16(Reader["id"]);
+                    short newId = Convert.ToInt16(Reader["id"]);
+                    Reader.Close();
+                    return newId;
                 }
             }
             // 0 means WMI found no disk under this letter.
@@ -80,6 +85,7 @@ namespace FileTagger
             Reader.Read();
             ManagementObjectSearcher searchD = new ManagementObjectSearcher(
                 "SELECT * FROM Win32_LogicalDisk WHERE VolumeSerialNumber='" + Reader["serial_number"].ToString() + "'");
+            Reader.Close();
             ManagementObjectCollection listDrives = searchD.Get();
             foreach (ManagementObject drive in listDrives)
             {
@@ -117,6 +123,7 @@ namespace FileTagger
                 returnValues.Add("letter", Reader["letter"].ToString());
                 returnValues.Add("size", Reader["size"].ToString());
                 returnValues.Add("file_system", Reader["file_system"].ToString());
+                Reader.Close();
 
                 break; // wychodzimy z pêtli foreach
             }
@@ -181,10 +188,12 @@ namespace FileTagger
                     drive["Size"].ToString() == Reader["size"].ToString())
                 {
                     // zwracamy nowa lokalizacje pliku
+                    Reader.Close();
                     return (drive["DeviceID"] + path.Substring(2) + @"\" + name);
                 }
             }
             // nie znalezino lokalizacji pliku
+            Reader.Close();
             return ("not_found");
         }
 
@@ -211,7 +220,9 @@ namespace FileTagger
                 drive_name = "(" + Reader["name"].ToString() + "), ";
             }
             // zwracamy informacje
-            return (Reader["letter"] + @":\ " + drive_name + "Rozmiar: " + DriveUtils.humanFileSize(Convert.ToInt64(Reader["size"])) + ", Dysk: " + Reader["file_system"].ToString());
+            string info = Reader["letter"] + @":\ " + drive_name + "Rozmiar: " + DriveUtils.humanFileSize(Convert.ToInt64(Reader["size"])) + ", Dysk: " + Reader["file_system"].ToString();
+            Reader.Close();
+            return (info);
         }
     }
 }

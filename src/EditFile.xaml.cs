@@ -25,8 +25,8 @@ namespace FileTagger
     {
         /// <summary>
         /// Reader for the selected file's row, kept open after loading because the open-file,
-        /// open-folder and suggestion code read its name and path later. It is replaced whenever
-        /// another file is loaded.
+        /// open-folder and suggestion code read its name and path later. It is closed when
+        /// another file is loaded or the editor is closed.
         /// </summary>
         private SQLiteDataReader fileEditing;
         /// <summary>
@@ -67,6 +67,7 @@ namespace FileTagger
                 SQLiteCommand CMD = Window1.conn.CreateCommand();
                 // Read() is not checked, so if no row has this id, the column reads below throw.
                 CMD.CommandText = "SELECT * FROM files WHERE id=" + lastSelected + ";";
+                if (fileEditing != null) { fileEditing.Close(); }
                 fileEditing = CMD.ExecuteReader();
                 fileEditing.Read();
 
@@ -83,6 +84,7 @@ namespace FileTagger
                 {
                     tagsFileEdit.Text += tags["word"].ToString() + " ";
                 }
+                tags.Close();
 
                 tagsFileEdit.Text = tagsFileEdit.Text.Trim();
 
@@ -132,6 +134,7 @@ namespace FileTagger
                     }
                 }
             }
+            popularTags.Close();
         }
 
 
@@ -202,6 +205,9 @@ namespace FileTagger
             {
                 panel.Children.Remove(this);
             }
+            // The file's row is released with the editor and read again when it is opened next.
+            fileEditing.Close();
+            wasLoaded = false;
         }
 
         /// <summary>
@@ -275,6 +281,7 @@ namespace FileTagger
                     if (Reader.HasRows)
                     {
                         tag_id.Add(Convert.ToInt32(Reader["id"]));
+                        Reader.Close();
                     }
                     // je³i tag nie istnieje
                     else
@@ -293,6 +300,7 @@ namespace FileTagger
                         Reader = CMD.ExecuteReader();
                         Reader.Read();
                         tag_id.Add(Convert.ToInt32(Reader["id"]));
+                        Reader.Close();
                     }
                 }
 
@@ -339,7 +347,7 @@ namespace FileTagger
                 "Usuwanie pliku",
                 System.Windows.Forms.MessageBoxButtons.YesNo,
                 System.Windows.Forms.MessageBoxIcon.Question,
-                System.Windows.Forms.MessageBoxDefaultButton.Button3);
+                System.Windows.Forms.MessageBoxDefaultButton.Button2);
 
             // sprawdzenie jawnie czy da siê usun¹æ plik
             if (result == System.Windows.Forms.DialogResult.Yes)
