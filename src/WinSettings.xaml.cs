@@ -237,7 +237,7 @@ namespace FileTagger
             SQLiteCommand cmd = Window1.conn.CreateCommand();
             cmd.CommandText = "UPDATE folders SET sub_folder='" + _WatcherCollection.ElementAt(watcherList.SelectedIndex).checkboxValue.ToString().ToLower() + 
                 "' WHERE path=@path";
-            cmd.Parameters.AddWithValue("@path", _WatcherCollection.ElementAt(watcherList.SelectedIndex).path.ToString());
+            cmd.Parameters.AddWithValue("@path", _WatcherCollection.ElementAt(watcherList.SelectedIndex).path);
             cmd.ExecuteNonQuery();
 
             // Clearing the selection again disables the delete and scan buttons through the
@@ -253,7 +253,7 @@ namespace FileTagger
                 {
                     // Filtering by path removes every watchDirs entry for that folder, not just
                     // one.
-                    if (str[0] != _WatcherCollection.ElementAt(watcherList.SelectedIndex).path.ToString())
+                    if (str[0] != _WatcherCollection.ElementAt(watcherList.SelectedIndex).path)
                     { tmpWatchDirs.Add(str); }
                 }
                 Window1.watchDirs = tmpWatchDirs.ToArray();
@@ -262,7 +262,7 @@ namespace FileTagger
                 SQLiteCommand cmd = Window1.conn.CreateCommand();
                 cmd.CommandText = "DELETE FROM folders WHERE "+
                                 "path=@path";
-                cmd.Parameters.AddWithValue("@path", _WatcherCollection.ElementAt(watcherList.SelectedIndex).path.ToString());
+                cmd.Parameters.AddWithValue("@path", _WatcherCollection.ElementAt(watcherList.SelectedIndex).path);
                 cmd.ExecuteNonQuery();
 
                 // The row is removed last because the index is used for the delete above.
@@ -322,7 +322,7 @@ namespace FileTagger
 
             foreach (string file in files)
             {
-                int driveID = Convert.ToInt32( DriveUtils.driveID(file.Substring(0, 1)) );
+                int driveID = DriveUtils.driveID(file.Substring(0, 1));
                 SQLiteCommand cmd = Window1.conn.CreateCommand();
                 cmd.CommandText = "SELECT id FROM files WHERE " +
                                     "name=@name" +

@@ -17,8 +17,6 @@ using System.Windows.Threading;
 using System.Management;
 using System.Text.RegularExpressions;
 
-using DebugTime = System.Diagnostics;
-
 namespace FileTagger
 {
     /// <summary>
@@ -288,7 +286,7 @@ namespace FileTagger
             {
                 FileInfo tmpFile1 = new FileInfo(e.FullPath);
                 // The drive is taken from the first character of the full path, the drive letter.
-                int driveID = Convert.ToInt32(DriveUtils.driveID(e.FullPath.Substring(0, 1)));
+                int driveID = DriveUtils.driveID(e.FullPath.Substring(0, 1));
 
                 SQLiteCommand return_itemDB = conn.CreateCommand();
                 return_itemDB.CommandText = "INSERT INTO files (name,extension,path,size,drive_id) VALUES(@name,@extension,@path,@size,@driveId);";
@@ -626,7 +624,7 @@ namespace FileTagger
                     FileSearchData tmpItem = new FileSearchData
                     {
                         fileID = Convert.ToInt32(sqlite_datareader["id"]),
-                        fileIcon = new FileImageIcon(Convert.ToString(sqlite_datareader["path"] + "\\" + sqlite_datareader["name"])).Icon,
+                        fileIcon = new FileImageIcon(sqlite_datareader["path"] + "\\" + sqlite_datareader["name"]).Icon,
                         fileName = Convert.ToString(sqlite_datareader["name"]),
                         filePath = Convert.ToString(sqlite_datareader["path"]),
                         fileSize = DriveUtils.humanFileSize( Convert.ToInt64( sqlite_datareader["size"] ) )
@@ -658,7 +656,6 @@ namespace FileTagger
             cmd.CommandText = "SELECT t.word,count(t.word) co FROM tags t, f_has_t ft WHERE ft.tag_id=t.id AND ft.file_id IN (" + string.Join(",", idFilesArr2.Distinct().ToArray()) + ")  GROUP BY t.word ORDER BY co DESC";
             sqlite_datareader = cmd.ExecuteReader();
 
-            int counter = 0;
             while (sqlite_datareader.Read())
             {
                 // Tags already in the breadcrumb are not offered again.
@@ -671,7 +668,6 @@ namespace FileTagger
                     };
 
                     tagsSearchCollections.Add(tmpItem);
-                    counter++;
                 }
             }
             sqlite_datareader.Close();
@@ -750,15 +746,12 @@ namespace FileTagger
             if (listViewFiles.SelectedIndex != -1)
             {
                 whichSelected = findedFileCollections.ElementAt<FileSearchData>(listViewFiles.SelectedIndex).fileID;
-                whichSelectedID = listViewFiles.SelectedIndex;
                
                 // The editing control is placed over the search panel for the file id stored in
                 // whichSelected.
                 searchEditPanel.Children.Add(_EditFileControle);
             }
         }
-
-        int whichSelectedID = -1;
 
         /// <summary>
         /// Znajduje plik, najpierw sprawdzając czy istnieje w folderze a następnie na innych dyskach, informuje użytkownika jeżeli nie znalazł takiego pliku.
@@ -1047,7 +1040,6 @@ namespace FileTagger
                 toTagFileCollections.RemoveAt(tagFilesToTag.SelectedIndex);
 
                 SQLiteCommand cmd = conn.CreateCommand();
-                cmd = conn.CreateCommand();
                 cmd.CommandText = sql;
                 cmd.ExecuteNonQuery();
                 sql = "";
@@ -1100,8 +1092,6 @@ namespace FileTagger
         private void newFileOpen_Click(object sender, RoutedEventArgs e)
         {
             newFileDest.SelectedItems.Clear();
-
-            string[] z = mySettings["extn"].Split(' ');
 
             //Open Dialog with multiple files.
             System.Windows.Forms.OpenFileDialog dlg = new System.Windows.Forms.OpenFileDialog();
@@ -1449,13 +1439,11 @@ namespace FileTagger
                         sqlite_datareader2.Close();
                     }
                 }
-
-                int[] tagsIDToAdd = tagsToAdd.ToArray();
             }
 
             foreach (FileInsertData item in _FilesCollection)
             {
-                int driveID = Convert.ToInt32(DriveUtils.driveID(item.path.Substring(0, 1)));
+                int driveID = DriveUtils.driveID(item.path.Substring(0, 1));
 
                 SQLiteCommand cmd = conn.CreateCommand();
                 cmd.CommandText = "SELECT id FROM files WHERE name=@name AND path=@path AND drive_id=@driveId";
