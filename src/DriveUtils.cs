@@ -73,14 +73,14 @@ namespace FileTagger
         /// <summary>
         /// Metoda szuka literki dysku w komputerze korzystaj¹c z bazy danych.
         /// </summary>
-        /// <param name="drive_id">Tablica [litera, data, id] z bazy danych</param>
+        /// <param name="watchDir">Wpis monitorowanego folderu [sciezka, podfoldery, id dysku] z bazy danych</param>
         /// <returns>Zwraca prawid³ow¹ lietrê dysku jeli osi¹galny</returns>
-        public static string driveChanged(string[] drive_id)
+        public static string driveChanged(string[] watchDir)
         {
             SQLiteCommand CMD = Window1.conn.CreateCommand();
-            // drive_id[2] is the drives row id, and drive_id[0] is the stored path beginning with
+            // watchDir[2] is the drives row id, and watchDir[0] is the stored path beginning with
             // letter and colon.
-            CMD.CommandText = "SELECT * FROM drives WHERE id=" + Convert.ToInt32(drive_id[2]) + ";";
+            CMD.CommandText = "SELECT * FROM drives WHERE id=" + Convert.ToInt32(watchDir[2]) + ";";
             SQLiteDataReader Reader = CMD.ExecuteReader();
             Reader.Read();
             ManagementObjectSearcher searchD = new ManagementObjectSearcher(
@@ -91,10 +91,10 @@ namespace FileTagger
             {
                 // The first two characters are replaced with the disk's current DeviceID, so
                 // "D:\photos" on a disk now at E: becomes "E:\photos".
-                return (drive["DeviceID"] + drive_id[0].Substring(2));
+                return (drive["DeviceID"] + watchDir[0].Substring(2));
             }
             // If no disk with that serial is attached, the stored path comes back unchanged.
-            return (drive_id[0]);
+            return (watchDir[0]);
         }
 
         /// <summary>

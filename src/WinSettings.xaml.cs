@@ -89,7 +89,7 @@ namespace FileTagger
 
             // If no radio button is checked, notify_type falls back to "1" (tray balloon).
             string notify="1";
-            string clicksOnTray;
+            string startMini;
             
             if(notifyType_b1.IsChecked==true)
                 notify="0";
@@ -99,9 +99,9 @@ namespace FileTagger
                 notify="2";
 
             if (checkBoxStartMinimized.IsChecked.Value == true)
-                clicksOnTray = "1";
+                startMini = "1";
             else
-                clicksOnTray = "0";
+                startMini = "0";
 
             SQLiteCommand cmd = Window1.conn.CreateCommand();
             // Only the extension list is bound as a parameter; the other two values come only from
@@ -109,7 +109,7 @@ namespace FileTagger
             cmd.CommandText = "UPDATE settings SET value=@extn WHERE item='extn';";
             cmd.CommandText += "UPDATE settings SET value='" + notify +
                             "' WHERE item='notify_type';";
-            cmd.CommandText += "UPDATE settings SET value='"+clicksOnTray+
+            cmd.CommandText += "UPDATE settings SET value='"+startMini+
                             "' WHERE item='start_mini';";
             cmd.Parameters.AddWithValue("@extn", extensionList.Text);
             // mySettings is updated only after the database write, so a failing statement leaves
@@ -120,7 +120,7 @@ namespace FileTagger
             // extn notify_type start_mini
             Window1.mySettings["extn"] = extensionList.Text;
             Window1.mySettings["notify_type"] = notify;
-            Window1.mySettings["start_mini"] = clicksOnTray;
+            Window1.mySettings["start_mini"] = startMini;
 
             Everything.message("Zmiana ustawień",
                          "Niektóre ustawienia (np. monitorowanie folderów i rozszerzeń) wymagają ponownego" +

@@ -28,7 +28,7 @@ namespace FileTagger
         ArrayList tagsList = new ArrayList();
         ArrayList extensionList = new ArrayList();
 
-        EditFile _EditFileControle = new EditFile();
+        EditFile _EditFileControl = new EditFile();
         
         bool toClose = false;
 
@@ -230,8 +230,8 @@ namespace FileTagger
 
         private void Podsumowanie_Click(object sender, RoutedEventArgs e)
         {
-            WinStats wa = new WinStats();
-            wa.ShowDialog();
+            WinStats wst = new WinStats();
+            wst.ShowDialog();
         }
 
         private void Exit_Click(object sender, RoutedEventArgs e)
@@ -261,9 +261,9 @@ namespace FileTagger
                 return_itemDB.Parameters.AddWithValue("@name", tmpFile1.Name);
                 return_itemDB.Parameters.AddWithValue("@path", tmpFile1.DirectoryName);
 
-                int positie = return_itemDB.ExecuteNonQuery();
+                int rowsChanged = return_itemDB.ExecuteNonQuery();
 
-                if (positie == 0)
+                if (rowsChanged == 0)
                 {
                     watcher_Created(sender, e);
                 }
@@ -296,9 +296,9 @@ namespace FileTagger
                 return_itemDB.Parameters.AddWithValue("@size", tmpFile1.Length);
                 return_itemDB.Parameters.AddWithValue("@driveId", driveID);
 
-                int positie = return_itemDB.ExecuteNonQuery();
+                int rowsChanged = return_itemDB.ExecuteNonQuery();
 
-                if (positie > 0)
+                if (rowsChanged > 0)
                 {
                     notifierAlert("Nowe pliki w monitorowanym folderze.");
                 }
@@ -324,9 +324,9 @@ namespace FileTagger
                 return_itemDB.Parameters.AddWithValue("@name", tmpFile1.Name);
                 return_itemDB.Parameters.AddWithValue("@path", tmpFile1.DirectoryName);
 
-                int positie = return_itemDB.ExecuteNonQuery();
+                int rowsChanged = return_itemDB.ExecuteNonQuery();
 
-                if (positie > 0)
+                if (rowsChanged > 0)
                 {
                     notifierAlert("Usunąłem niektóre pliki z monitorowanego folderu.");
                 }
@@ -354,9 +354,9 @@ namespace FileTagger
                 return_itemDB.CommandText = "SELECT id FROM files WHERE name=@name AND path=@path;";
                 return_itemDB.Parameters.AddWithValue("@name", tmpFile1.Name);
                 return_itemDB.Parameters.AddWithValue("@path", tmpFile1.DirectoryName);
-                SQLiteDataReader czyWpisZOn = return_itemDB.ExecuteReader();
+                SQLiteDataReader newNameRow = return_itemDB.ExecuteReader();
 
-                if (!czyWpisZOn.HasRows)
+                if (!newNameRow.HasRows)
                 {
                     SQLiteCommand changeItemDB = conn.CreateCommand();
                     changeItemDB.CommandText = "UPDATE files SET name=@name,extension=@extension WHERE name=@oldName AND path=@oldPath";
@@ -365,9 +365,9 @@ namespace FileTagger
                     changeItemDB.Parameters.AddWithValue("@oldName", tmpFile2.Name);
                     changeItemDB.Parameters.AddWithValue("@oldPath", tmpFile2.DirectoryName);
 
-                    int positie = changeItemDB.ExecuteNonQuery();
+                    int rowsChanged = changeItemDB.ExecuteNonQuery();
 
-                    if (positie > 0)
+                    if (rowsChanged > 0)
                     {
                         notifierAlert("Niektóre pliki zmieniły nazwy.");
                     }
@@ -376,7 +376,7 @@ namespace FileTagger
                 {
                     watcher_Created(sender, e);
                 }
-                czyWpisZOn.Close();
+                newNameRow.Close();
             }
             catch (Exception ex)
             {
@@ -492,16 +492,16 @@ namespace FileTagger
         /// <returns>textblock do dodania do contenta jako wrapPanel</returns>
         private TextBlock addTextBlockTag(string name)
         {
-            TextBlock TextBlock2 = new TextBlock();
+            TextBlock block = new TextBlock();
 
-            TextBlock2.Cursor = Cursors.Hand;
-            TextBlock2.Foreground = new SolidColorBrush(Colors.MidnightBlue);
+            block.Cursor = Cursors.Hand;
+            block.Foreground = new SolidColorBrush(Colors.MidnightBlue);
 
-            TextBlock2.MouseLeftButtonDown += Hyperlink_RequestNavigate;
+            block.MouseLeftButtonDown += Hyperlink_RequestNavigate;
 
-            TextBlock2.Text = name.Trim();
+            block.Text = name.Trim();
 
-            return TextBlock2;
+            return block;
         }
 
         /// <summary>
@@ -510,11 +510,11 @@ namespace FileTagger
         /// <returns></returns>
         private TextBlock addTextBlockNextTag()
         {
-            TextBlock TextBlock1 = new TextBlock();
+            TextBlock block = new TextBlock();
 
-            TextBlock1.Text = " >> ";
+            block.Text = " >> ";
 
-            return TextBlock1;
+            return block;
         }
 
         /// <summary>
@@ -524,7 +524,7 @@ namespace FileTagger
         /// <param name="e"></param>
         private void Hyperlink_RequestNavigate(object sender, MouseButtonEventArgs e)
         {
-            TextBlock TextB1 = sender as TextBlock;
+            TextBlock clicked = sender as TextBlock;
 
             additTags.Children.Clear();
 
@@ -540,7 +540,7 @@ namespace FileTagger
                 additTags.Children.Add(addTextBlockTag(tagsList[i].ToString().Trim()));
                 newTagList.Add(tagsList[i].ToString());
 
-                if (tagsList[i].ToString() == TextB1.Text)
+                if (tagsList[i].ToString() == clicked.Text)
                     break;
             }
 
@@ -749,7 +749,7 @@ namespace FileTagger
                
                 // The editing control is placed over the search panel for the file id stored in
                 // whichSelected.
-                searchEditPanel.Children.Add(_EditFileControle);
+                searchEditPanel.Children.Add(_EditFileControl);
             }
         }
 
@@ -942,17 +942,17 @@ namespace FileTagger
         /// <returns>textblock do dodania do contenta jako wrapPanel</returns>
         private TextBlock addTextBlockPropTag(string name)
         {
-            TextBlock TextBlock3 = new TextBlock();
+            TextBlock block = new TextBlock();
 
-            TextBlock3.Cursor = Cursors.Hand;
-            TextBlock3.Foreground = new SolidColorBrush(Colors.MidnightBlue);
+            block.Cursor = Cursors.Hand;
+            block.Foreground = new SolidColorBrush(Colors.MidnightBlue);
 
-            TextBlock3.MouseLeftButtonDown += addProTag_RequestNavigate;
+            block.MouseLeftButtonDown += addProTag_RequestNavigate;
 
             // The trailing space keeps tags clicked one after another separated in the tag box.
-            TextBlock3.Text = name.Trim() + " ";
+            block.Text = name.Trim() + " ";
 
-            return TextBlock3;
+            return block;
         }
 
         /// <summary>
@@ -984,11 +984,11 @@ namespace FileTagger
             // Tags are separated by spaces; empty parts and repeats are dropped. For example, "a
             // b a" gives a and b.
             string[] arrayTags = allTags.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Distinct().ToArray();
-            int arrayTagsLenght = arrayTags.Length;
+            int arrayTagsLength = arrayTags.Length;
 
             List<int> tagsToAdd = new List<int>();
 
-            for (int z = 0; z < arrayTagsLenght; z++)
+            for (int z = 0; z < arrayTagsLength; z++)
             {
                 SQLiteCommand cmd = conn.CreateCommand();
                 cmd.CommandText = "SELECT id FROM tags WHERE word=@word";
@@ -1026,7 +1026,7 @@ namespace FileTagger
             // file has been written.
             while (tagFilesToTag.SelectedItems.Count > 0)
             {
-                for (int z = 0; z < arrayTagsLenght; z++)
+                for (int z = 0; z < arrayTagsLength; z++)
                 {
                     // The file and tag ids are integers read from the database, and they are
                     // concatenated into one batch of statements for each file.
@@ -1162,7 +1162,7 @@ namespace FileTagger
                     // a "*.ext" search pattern, so "jpg png" scans the folder twice.
                     foreach (string z in mySettings["extn"].Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
                     {
-                        openFileDialog(false, browseDlg.SelectedPath, z);
+                        addFilesFromFolder(false, browseDlg.SelectedPath, z);
                     }
 
                     if (_FilesCollection.Count > 0)
@@ -1193,7 +1193,7 @@ namespace FileTagger
 
                     foreach (string z in mySettings["extn"].Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
                     {
-                        openFileDialog(true, browseDlg.SelectedPath, z);
+                        addFilesFromFolder(true, browseDlg.SelectedPath, z);
                     }
 
                     if (_FilesCollection.Count > 0)
@@ -1220,7 +1220,7 @@ namespace FileTagger
 
                 if (browseDlg.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                 {
-                    openFileDialog(false, browseDlg.SelectedPath, "*");
+                    addFilesFromFolder(false, browseDlg.SelectedPath, "*");
 
                     if (_FilesCollection.Count > 0)
                     {
@@ -1247,7 +1247,7 @@ namespace FileTagger
 
                 if (browseDlg.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                 {
-                    openFileDialog(true, browseDlg.SelectedPath, "*");
+                    addFilesFromFolder(true, browseDlg.SelectedPath, "*");
 
                     if (_FilesCollection.Count > 0)
                     {
@@ -1263,7 +1263,7 @@ namespace FileTagger
             }
         }
 
-        private void openFileDialog(bool recursive, string path, string ext)
+        private void addFilesFromFolder(bool recursive, string path, string ext)
         {
             string[] filePaths;
             if (recursive)
@@ -1346,16 +1346,16 @@ namespace FileTagger
         /// <returns>textblock do dodania do contenta jako wrapPanel</returns>
         private TextBlock addTextBlockPropTag4newFiles(string name)
         {
-            TextBlock TextBlock3 = new TextBlock();
+            TextBlock block = new TextBlock();
 
-            TextBlock3.Cursor = Cursors.Hand;
-            TextBlock3.Foreground = new SolidColorBrush(Colors.MidnightBlue);
+            block.Cursor = Cursors.Hand;
+            block.Foreground = new SolidColorBrush(Colors.MidnightBlue);
 
-            TextBlock3.MouseLeftButtonDown += addProTag4newFiles_RequestNavigate;
+            block.MouseLeftButtonDown += addProTag4newFiles_RequestNavigate;
 
-            TextBlock3.Text = name.Trim() + " ";
+            block.Text = name.Trim() + " ";
 
-            return TextBlock3;
+            return block;
         }
 
         /// <summary>
@@ -1405,7 +1405,7 @@ namespace FileTagger
 
             string allTags = newFileTags.Text;
             string[] arrayTags = allTags.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Distinct().ToArray();
-            int arrayTagsLenght = arrayTags.Length;
+            int arrayTagsLength = arrayTags.Length;
 
             List<int> tagsToAdd = new List<int>();
 
@@ -1413,7 +1413,7 @@ namespace FileTagger
             // Otherwise no file gets tag links.
             if (newFileTags.Text.Trim().Length > 0)
             {
-                for (int z = 0; z < arrayTagsLenght; z++)
+                for (int z = 0; z < arrayTagsLength; z++)
                 {
                     SQLiteCommand cmd = conn.CreateCommand();
                     cmd.CommandText = "SELECT id FROM tags WHERE word=@word";
@@ -1450,9 +1450,9 @@ namespace FileTagger
                 cmd.Parameters.AddWithValue("@name", item.name);
                 cmd.Parameters.AddWithValue("@path", item.path);
                 cmd.Parameters.AddWithValue("@driveId", driveID);
-                SQLiteDataReader fdu = cmd.ExecuteReader();
+                SQLiteDataReader existingFile = cmd.ExecuteReader();
                 // Files already catalogued with the same name, folder and drive are skipped.
-                if (!fdu.HasRows)
+                if (!existingFile.HasRows)
                 {
                     FileInfo tmpFile = new FileInfo(item.path + "/" + item.name);
 
@@ -1490,7 +1490,7 @@ namespace FileTagger
                         int[] tagsIDToAdd = tagsToAdd.ToArray();
 
                         string sql = "";
-                        for (int z = 0; z < arrayTagsLenght; z++)
+                        for (int z = 0; z < arrayTagsLength; z++)
                         {
                             sql += "INSERT INTO f_has_t (file_id,tag_id) VALUES(" + lastFileID + "," + tagsIDToAdd[z] + ");";
                         }
@@ -1499,7 +1499,7 @@ namespace FileTagger
                         cmd.ExecuteNonQuery();
                     }
                 }
-                fdu.Close();
+                existingFile.Close();
             }
 
             _FilesCollection.Clear();
